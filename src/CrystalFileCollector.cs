@@ -237,6 +237,10 @@ namespace Alletor.Crystal.Controls
                         currImage.SplitImagePath(fInfo.FullName);
                         SetToolTipText(ref currImage, fInfo);
                         SetImageAttributes(ref currImage, fInfo);
+                        if (!IsInImageFilter(currImage))
+                        {
+                            continue;
+                        }
 
                         if (GridView != null)
                         {

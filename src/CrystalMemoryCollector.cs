@@ -97,8 +97,10 @@ namespace Alletor.Crystal.Controls
         public override void PurgeImages()
         {
             // Dropping the model releases the in-memory images to the garbage collector; the
-            // forced collection below reclaims them at once.
+            // forced collection below reclaims them at once. The new model keeps the view.
+            CrystalImageGridView view = this.GridView;
             _gridModel = null;
+            GridModel.View = view;
 
             if (this.GridView != null)
                 UpdateResizeVirtualGrid();

@@ -119,44 +119,68 @@ namespace Alletor.Crystal.Controls
             // iterate through zip entries
             foreach (ZipEntry theEntry in _zipFile)
             {
-                // add valid images to the temporary collection
-                if (!theEntry.IsDirectory)
+                AddEntryImage(theEntry, theEntry, tempCrystalImages);
+            }
+
+            AddEntryImages(tempCrystalImages);
+
+            return true;
+        }
+
+        /// <summary>
+        /// Adds an item for an archive entry that is an image file whose name does not start with
+        /// '.' and that passes the view's filter. The tag is what LoadImage reads the image from.
+        /// </summary>
+        protected virtual void AddEntryImage(ZipEntry theEntry, object entryTag, List<CrystalImageItem> tempCrystalImages)
+        {
+            // add valid images to the temporary collection
+            if (!theEntry.IsDirectory)
+            {
+                // skip file names starting with '.'
+                if ((theEntry.Name.Length <= 0) || (theEntry.Name[0] != '.'))
                 {
-                    // skip file names starting with '.'
-                    if ((theEntry.Name.Length <= 0) || (theEntry.Name[0] != '.'))
+                    // Directories, names starting with '.' and non-image files are skipped, so
+                    // the grid shows only image entries.
+                    if (CrystalTools.IsFileImage(theEntry.Name))
                     {
-                        // Directories, names starting with '.' and non-image files are skipped, so
-                        // the grid shows only image entries.
-                        if (CrystalTools.IsFileImage(theEntry.Name))
+                        // create a CrystalImage on the fly
+                        CrystalImageItem ci = CreateCrystalImage();
+                        ci.ImageLocation = this.ImageLocation;
+                        ci.ImageName = theEntry.Name;
+                        ci.DisplayName = Path.GetFileNameWithoutExtension(ci.ImageName);
+                        // The entry is kept in Tag so LoadImage can later read the image from
+                        // the same zip session.
+                        ci.Tag = entryTag;
+
+                        // set the tooltip text
+                        SetToolTipText(ref ci, theEntry);
+
+                        // collect image attributes
+                        SetImageAttributes(ref ci, theEntry);
+                        if (!IsInImageFilter(ci))
                         {
-                            // create a CrystalImage on the fly
-                            CrystalImageItem ci = CreateCrystalImage();
-                            ci.ImageLocation = this.ImageLocation;
-                            ci.ImageName = theEntry.Name;
-                            ci.DisplayName = Path.GetFileNameWithoutExtension(ci.ImageName);
-                            // The entry is kept in Tag so LoadImage can later read the image from
-                            // the same zip session.
-                            ci.Tag = theEntry;
-
-                            // set the tooltip text
-                            SetToolTipText(ref ci, theEntry);
-
-                            // collect image attributes
-                            SetImageAttributes(ref ci, theEntry);
-
-                            // set the border color
-                            if (this.GridView != null)
-                                ci.BorderColor = this.GridView.CellBorderColor;
-
-                            // Thumb locations are adjusted before items reach the grid so the
-                            // background thumbnail thread sees them.
-                            this.Thumbnailer.AdjustThumbLocation(ci);
-                            tempCrystalImages.Add(ci);
+                            return;
                         }
+
+                        // set the border color
+                        if (this.GridView != null)
+                            ci.BorderColor = this.GridView.CellBorderColor;
+
+                        // Thumb locations are adjusted before items reach the grid so the
+                        // background thumbnail thread sees them.
+                        this.Thumbnailer.AdjustThumbLocation(ci);
+                        tempCrystalImages.Add(ci);
                     }
                 }
             }
+        }
 
+        /// <summary>
+        /// Adds the entries' items to the grid sorted by display name and starts the background
+        /// thumbnail pass.
+        /// </summary>
+        protected virtual void AddEntryImages(List<CrystalImageItem> tempCrystalImages)
+        {
             // sort the file names by alphanumeric order
             SortCrystalList(CrystalSortType.DisplayName, true, tempCrystalImages);
             // Sorting by display name before adding fixes the grid order by name rather than
@@ -178,8 +202,6 @@ namespace Alletor.Crystal.Controls
             // The layout is refreshed after the thread starts, so thumbnails may arrive while the
             // grid is first drawn.
             UpdateResizeVirtualGrid();
-
-            return true;
         }
     }
 }
