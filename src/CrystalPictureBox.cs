@@ -308,7 +308,7 @@ namespace Alletor.Crystal.Controls
                     _zoom = _mainImageInfo.zoomScale;
                     CalcCenterImage(ref _mainImageInfo);
                 }
-                else if (IsScrollable())
+                else if (IsScrollable() || sizeMode == SizeMode.Normal)
                 {
                     Scrollable(ref _mainImageInfo);
                     CalcCenterImage(ref _mainImageInfo);
