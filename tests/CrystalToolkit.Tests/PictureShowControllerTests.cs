@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using Alletor.Crystal.Controls;
 using Alletor.Crystal.Controls.Dialogs;
@@ -51,6 +52,79 @@ namespace CrystalToolkit.Tests
             _controller.ProcessKey(Keys.Left);
             _controller.ProcessKey(Keys.Left);
             Assert.Equal("a", ShownTitle());
+        }
+
+        [Fact]
+        public void UnselectedItemClearsTheShow()
+        {
+            _controller.InitCollector(TestFiles.ImageFolder());
+            CrystalImageItem item = _controller.Collector.GridModel[2];
+            item.Selected = false;
+
+            Assert.False(_controller.DisplayImage(item));
+            Assert.Null(_show.Image);
+        }
+
+        [Fact]
+        public void FullScreenFitsAFolderAndShowsAComicInCDisplayWithPageCaption()
+        {
+            _controller.InitCollector(TestFiles.ImageFolder());
+            _controller.FullScreenMode();
+            Assert.Equal(SizeMode.RatioStretch, _show.ImageSizeMode);
+
+            _controller.InitCollector(TestFiles.MakeZip("comic.cbz"));
+            Assert.True(TestFiles.WaitFor(() => !_controller.Collector.ThumbnailThreadRunning));
+            _controller.FullScreenMode();
+            Assert.Equal(SizeMode.CDisplay, _show.ImageSizeMode);
+            _controller.InitInitialImage(0, true);
+            Assert.Equal("1/3", _show.PageNumberCaption);
+
+            PressKey(Keys.Right);
+            Assert.Equal("2/3", _show.PageNumberCaption);
+            Assert.Equal("b", ShownTitle());
+
+            PressKey(Keys.Right);
+            PressKey(Keys.Right);
+            Assert.Equal("3/3", _show.PageNumberCaption);
+            Assert.NotNull(_show.Image);
+        }
+
+        private void PressKey(Keys key)
+        {
+            typeof(CrystalComicShow).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(_show, new object[] { new Message(), key });
+        }
+
+        [Fact]
+        public void SlideShowAdvancesRepeatsAndStopsAtTheEnd()
+        {
+            _controller.InitCollector(TestFiles.ImageFolder());
+            _controller.SlideShowOptions.ImageIntervalTime = 0.02f;
+            _controller.SlideShowOptions.RepeatMode = true;
+            _controller.StartSlideShow();
+            Assert.True(_show.InSlideShowMode());
+            Assert.True(TestFiles.WaitFor(() => ShownTitle() == "c"));
+            Assert.True(TestFiles.WaitFor(() => ShownTitle() == "a"));
+
+            _controller.SlideShowOptions.RepeatMode = false;
+            Assert.True(TestFiles.WaitFor(() => !_controller.IsSlideShowRunning));
+            Assert.Equal("c", ShownTitle());
+        }
+
+        [Fact]
+        public void ComicArchiveShowsTheWaitFormUntilThumbnailsAreDone()
+        {
+            CrystalWaitUnpackForm waitForm = new CrystalWaitUnpackForm();
+            _controller.WaitUnpackForm = waitForm;
+            int ready = 0;
+            _controller.CDisplayModeReady += (sender, e) => ready++;
+
+            Assert.True(_controller.InitCollector(TestFiles.MakeZip("comic.cbz", 1)));
+            Assert.True(waitForm.Visible);
+            Assert.Equal("Unpacking comic.cbz...", waitForm.Controls[0].Text);
+            Assert.True(TestFiles.WaitFor(() => !waitForm.Visible));
+            Assert.True(TestFiles.WaitFor(() => ready > 0));
+            Assert.Equal(1, ready);
         }
     }
 }

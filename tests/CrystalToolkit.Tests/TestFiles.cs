@@ -66,12 +66,17 @@ namespace CrystalToolkit.Tests
         /// <summary>
         /// The image entries, a text file and a hidden image in a zip archive
         /// </summary>
-        public static string MakeZip(string fileName)
+        public static string MakeZip(string fileName, int extraPages = 0)
         {
             string path = Path.Combine(NewFolder(), fileName);
+            Dictionary<string, byte[]> entries = ArchiveEntries();
+            for (int i = 0; i < extraPages; i++)
+            {
+                entries.Add("page" + i + ".png", ImageBytes(Color.White, 20, 30, ImageFormat.Png));
+            }
             using (ZipOutputStream zip = new ZipOutputStream(File.Create(path)))
             {
-                foreach (KeyValuePair<string, byte[]> entry in ArchiveEntries())
+                foreach (KeyValuePair<string, byte[]> entry in entries)
                 {
                     zip.PutNextEntry(new ZipEntry(entry.Key));
                     zip.Write(entry.Value, 0, entry.Value.Length);

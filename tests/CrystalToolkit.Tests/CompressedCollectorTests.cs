@@ -1,0 +1,94 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Alletor.Crystal.Controls;
+using Xunit;
+
+namespace CrystalToolkit.Tests
+{
+    public class CompressedCollectorTests
+    {
+        private readonly CrystalImageGridView _grid = new CrystalImageGridView { Size = new Size(400, 300) };
+
+        private static string[] Names(CrystalCollector collector)
+        {
+            return collector.GridModel.Where(item => !(item is CrystalGroupItem)).Select(item => item.ImageName).ToArray();
+        }
+
+        private static void AssertImagesLoad(CrystalCollector collector)
+        {
+            foreach (CrystalImageItem image in collector.GridModel.Skip(collector.GridModel.Count - 3).ToList())
+            {
+                CrystalImageItem item = image;
+                Assert.True(collector.LoadImage(ref item));
+            }
+            Assert.Equal(new[] { 30, 40, 20 }, collector.GridModel.Skip(collector.GridModel.Count - 3).Select(item => item.FullImage.Width));
+        }
+
+        [Fact]
+        public void FactoryOpensComicZipInMemoryWithThumbnails()
+        {
+            CrystalCollector collector = CrystalCollectorFactory.DefaultFactory.CreateCollector(TestFiles.MakeZip("comic.cbz"));
+            Assert.IsType<CrystalMemoryZipCollector>(collector);
+            collector.Thumbnailer.ThumbLocationRoot = TestFiles.NewFolder();
+            int updates = 0;
+            bool complete = false;
+            collector.ImageUpdated += (sender, e) => Interlocked.Increment(ref updates);
+            collector.ThumbnailComplete += (sender, e) => complete = true;
+            collector.SetupView(_grid);
+
+            Assert.True(collector.CollectImages());
+            Assert.Equal(new[] { "a.jpg", "b.png", "c.bmp" }, Names(collector));
+            Assert.True(TestFiles.WaitFor(() => complete));
+            Assert.Equal(3, updates);
+            Assert.Equal(3, Directory.GetFiles(collector.Thumbnailer.ThumbLocationRoot, "*", SearchOption.AllDirectories).Length);
+            AssertImagesLoad(collector);
+        }
+
+        [Fact]
+        public void ZipCollectorUnpacksTheArchiveAndCollectsItsFolder()
+        {
+            CrystalCollector collector = CrystalCollectorFactory.DefaultFactory.CreateCollector(CrystalCollectorType.CrystalZipCollector);
+            CrystalCollectorFactory.DefaultFactory.InitCollectorSource(TestFiles.MakeZip("comic.zip"), collector);
+            collector.SetupView(_grid);
+
+            Assert.True(collector.CollectImages());
+            collector.StopCollection();
+            Assert.IsType<CrystalGroupItem>(collector.GridModel[0]);
+            Assert.Equal(new[] { "a.jpg", "b.png", "c.bmp" }, Names(collector));
+            AssertImagesLoad(collector);
+        }
+
+        [Fact]
+        public void FactoryOpensComicRarAsAFlatList()
+        {
+            CrystalCollector collector = CrystalCollectorFactory.DefaultFactory.CreateCollector(TestFiles.MakeRar("comic.cbr"));
+            Assert.IsType<CrystalRarCollector>(collector);
+            collector.SetupView(_grid);
+
+            Assert.True(collector.CollectImages());
+            collector.StopCollection();
+            Assert.Equal(new[] { "a.jpg", "b.png", "c.bmp" }, Names(collector));
+            Assert.Equal(3, collector.GridModel.Count);
+            AssertImagesLoad(collector);
+        }
+
+        [Fact]
+        public void MissingArchivesCollectNothing()
+        {
+            string missing = Path.Combine(TestFiles.NewFolder(), "missing");
+            foreach (string extension in new[] { ".cbz", ".cbr" })
+            {
+                CrystalCollector collector = CrystalCollectorFactory.DefaultFactory.CreateCollector(missing + extension);
+                collector.SetupView(_grid);
+                Assert.False(collector.CollectImages());
+            }
+            CrystalCollector zip = CrystalCollectorFactory.DefaultFactory.CreateCollector(CrystalCollectorType.CrystalZipCollector);
+            ((ICrystalCompressedCollector)zip).InitCompressedFile(missing + ".zip");
+            zip.SetupView(_grid);
+            Assert.False(zip.CollectImages());
+        }
+    }
+}
