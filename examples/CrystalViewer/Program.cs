@@ -28,7 +28,8 @@ namespace CrystalViewer
                 ImageForm = form,
                 WaitUnpackForm = new CrystalWaitUnpackForm()
             };
-            controller.CDisplayModeReady += (sender, e) => controller.FullScreenMode();
+            // raised on the thumbnail thread
+            controller.CDisplayModeReady += (sender, e) => form.BeginInvoke((MethodInvoker)controller.FullScreenMode);
             comicShow.CrystalZoomEvent += (sender, e) =>
             {
                 CrystalZoomEventArgs zoom = (CrystalZoomEventArgs)e;
