@@ -99,7 +99,7 @@ namespace CrystalToolkit.Tests
         public void SlideShowAdvancesRepeatsAndStopsAtTheEnd()
         {
             _controller.InitCollector(TestFiles.ImageFolder());
-            _controller.SlideShowOptions.ImageIntervalTime = 0.02f;
+            _controller.SlideShowOptions.ImageIntervalTime = 0.05f;
             _controller.SlideShowOptions.RepeatMode = true;
             _controller.StartSlideShow();
             Assert.True(_show.InSlideShowMode());
