@@ -23,7 +23,7 @@ namespace Alletor.Crystal.Controls
         /// </summary>
         public virtual void AdjustThumbLocation(CrystalImageItem item)
         {
-            item.ThumbLocation = Path.Combine(ThumbLocationRoot, CrystalTools.GetSafeFolderName(item.ImageLocation ?? String.Empty));
+            item.ThumbLocation = Path.Combine(ThumbLocationRoot, CrystalTools.GetSafeFolderName(item.ImageLocation));
         }
 
         public virtual string GetThumbFullPath(string imageName, string thumbLocation, Size size, ImageFormat format)
