@@ -188,8 +188,8 @@ namespace Alletor.Crystal.Controls
                 AppendImageInfoToolTipText(ref currImage, fullImage);
                 String fullThumb = Thumbnailer.GetThumbFullPath(currImage.ImageName, currImage.ThumbLocation, GridModel.GetUnscaledImageSize(), currImage.ImageFormat);
                 // A thumbnail is generated only when no cached one is newer than the file, and
-                // only stored when PersistThumbnails is set. The generated image is never assigned
-                // to the item here.
+                // only stored when PersistThumbnails is set. The generated image is assigned to
+                // the item.
                 if (!Thumbnailer.Exists(fullThumb, currImage.LastWriteTime))
                 {
                     Image genThumb = Thumbnailer.Generate(fullImage, GridModel.GetUnscaledImageSize());
@@ -197,6 +197,7 @@ namespace Alletor.Crystal.Controls
                     {
                         Thumbnailer.Store(fullThumb, genThumb, currImage.LastWriteTime, fullImage.RawFormat);
                     }
+                    currImage.ThumbnailImage = genThumb;
                 }
                 if (fullImage != null)
                 {
@@ -618,8 +619,8 @@ namespace Alletor.Crystal.Controls
         {
             if (_collectThread != null)
             {
-                // Thread.Abort can interrupt the pass in the middle of any image, so a thumbnail
-                // file may be only partly written.
+                // Thread.Abort can interrupt the pass in the middle of any image; the thumbnailer
+                // moves a thumbnail into place only once it is written.
                 _collectThread.Abort();
                 _collectThread = null;
             }
@@ -678,8 +679,7 @@ namespace Alletor.Crystal.Controls
                 {
                     Thumbnailer.Store(fullThumbName, genThumb, crystalImage.LastWriteTime, originalImage.RawFormat);
                 }
-                // Unlike the background pass, this method assigns the new thumbnail to the item
-                // directly.
+                // As in the background pass, the new thumbnail is assigned to the item.
                 crystalImage.ThumbnailImage = genThumb;                             
                 return true;
             }
@@ -724,8 +724,8 @@ namespace Alletor.Crystal.Controls
                     String fullThumbName = Thumbnailer.GetThumbFullPath(ci.ImageName, ci.ThumbLocation, GridModel.GetUnscaledImageSize(), ci.ImageFormat);
                     bool doesThumbExist = Thumbnailer.Exists(fullThumbName, ci.LastWriteTime);
                     // Subscribers are notified both when a cached thumbnail already exists and
-                    // when a new one is generated; either way they must load the thumbnail
-                    // themselves.
+                    // when a new one is generated; a generated one is given to the item, a cached
+                    // one they load themselves.
                     if ((fullImage == null) || (doesThumbExist))
                     {
                         // notify who ever is subscribed
@@ -740,6 +740,7 @@ namespace Alletor.Crystal.Controls
                             {
                                 Thumbnailer.Store(fullThumbName, genThumb, ci.LastWriteTime, fullImage.RawFormat);
                             }
+                            ci.ThumbnailImage = genThumb;
                             fullImage = null; // encourage GC
                             // notify who ever is subscribed
                             UpdateSubscribers(ci, currIndex);

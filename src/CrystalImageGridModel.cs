@@ -960,13 +960,13 @@ namespace Alletor.Crystal.Controls {
 				actualIndex = 0;
 			}
 			// Under ShowHeaders the start index is always 0, so the search below runs from the
-			// first item and covers at most DisplayCellsHoriz * DisplayCellsVert items.
+			// first item over the whole list.
 			if (actualIndex > -1 && actualIndex < CrystalImageList.Count) {
 				// Loop within a certain range to find the appropriate cell first index
 				// optimizes actual index, starting from certain index
 				Point origPoint = new Point(absX, absY);
 				// just cap it to the max rectangle
-				int maxIndex = actualIndex + View.DisplayCellsHoriz * View.DisplayCellsVert;
+				int maxIndex = View.ShowHeaders ? CrystalImageList.Count : actualIndex + View.DisplayCellsHoriz * View.DisplayCellsVert;
 				if (maxIndex >= CrystalImageList.Count) {
 					maxIndex = CrystalImageList.Count - 1;
 				}
@@ -1154,9 +1154,9 @@ namespace Alletor.Crystal.Controls {
 						} else {
 							currentName = p.ImageName;
 						}
-						// A partial match is true when the searched string contains the item's
-						// name, not the other way round.
-						return imageName.Contains(currentName);
+						// A partial match is true when the item's name contains the searched
+						// string.
+						return currentName.Contains(imageName);
 					}
 					return false;
 				});

@@ -59,7 +59,9 @@ namespace Alletor.Crystal.Controls
         }
 
         /// <summary>
-        /// Saves the thumbnail as JPEG, whatever the format of its image.
+        /// Saves the thumbnail as JPEG, whatever the format of its image. It is written under
+        /// another name in the same folder and then moved into place, so Exists and Load never
+        /// see a partial file.
         /// </summary>
         public virtual void Store(string thumbPath, Image thumb, DateTime lastWriteTime, ImageFormat format)
         {
@@ -68,10 +70,13 @@ namespace Alletor.Crystal.Controls
             {
                 Directory.CreateDirectory(thumbPath.Substring(0, folderEnd));
             }
-            using (FileStream stream = File.Create(thumbPath))
+            string tempPath = thumbPath + "." + Guid.NewGuid().ToString("N") + ".tmp";
+            using (FileStream stream = File.Create(tempPath))
             {
                 thumb.Save(stream, ImageFormat.Jpeg);
             }
+            File.Delete(thumbPath);
+            File.Move(tempPath, thumbPath);
         }
     }
 }

@@ -73,6 +73,42 @@ namespace CrystalToolkit.Tests
         }
 
         [Fact]
+        public void WithoutPersistedThumbnailsTheItemsGetTheirThumbnails()
+        {
+            _collector.PersistThumbnails = false;
+            CollectAndWait();
+            string newFile = Path.Combine(_folder, "d.png");
+            File.WriteAllBytes(newFile, TestFiles.ImageBytes(Color.Yellow, 10, 10, ImageFormat.Png));
+            Assert.True(_collector.AddNewModelImage(newFile));
+
+            Assert.All(_collector.GridModel.Skip(1), item => Assert.NotNull(item.ThumbnailImage));
+            Assert.Empty(Directory.GetFiles(_collector.Thumbnailer.ThumbLocationRoot, "*", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void StoredThumbnailIsNeverSeenHalfWritten()
+        {
+            string folder = TestFiles.NewFolder();
+            Bitmap thumb = new Bitmap(1000, 1000);
+            Thread store = new Thread(() =>
+            {
+                for (int i = 0; i < 40; i++)
+                {
+                    _collector.Thumbnailer.Store(Path.Combine(folder, i + ".jpg"), thumb, DateTime.MinValue, ImageFormat.Png);
+                }
+            });
+            store.Start();
+            while (store.IsAlive)
+            {
+                for (int i = 0; i < 40; i++)
+                {
+                    Image loaded = _collector.Thumbnailer.Load(Path.Combine(folder, i + ".jpg"), DateTime.MinValue);
+                    Assert.True(loaded == null || loaded.Width == 1000);
+                }
+            }
+        }
+
+        [Fact]
         public void ImageFilterKeepsOnlyMatchingImages()
         {
             _collector.ApplyImageFilter(CrystalFilterType.Png, _grid);

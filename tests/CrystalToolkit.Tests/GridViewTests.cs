@@ -75,18 +75,31 @@ namespace CrystalToolkit.Tests
             Assert.Equal(1, changed.NumItemsSelected);
         }
 
-        [Fact]
-        public void ClickOnHeaderToggleCollapsesItsGroup()
+        /// <summary>
+        /// The grid shows a group of three images for each of the folders.
+        /// </summary>
+        private CrystalFileCollector CollectFolders(int folders)
         {
             CrystalFileCollector files = new CrystalFileCollector(TestFiles.NewFolder(), "*.jpg,*.png,*.bmp");
             files.ImageLocation = TestFiles.ImageFolder();
             files.SetupView(_grid);
             files.CollectImages();
-            CrystalGroupItem second = files.CreateGroupItem();
-            second.ImageLocation = TestFiles.ImageFolder();
-            files.CollectImages(second);
+            for (int i = 1; i < folders; i++)
+            {
+                CrystalGroupItem group = files.CreateGroupItem();
+                group.ImageLocation = TestFiles.ImageFolder();
+                files.CollectImages(group);
+            }
             files.StopCollection();
+            return files;
+        }
+
+        [Fact]
+        public void ClickOnHeaderToggleCollapsesItsGroup()
+        {
+            CrystalFileCollector files = CollectFolders(2);
             CrystalGroupItem first = (CrystalGroupItem)files.GridModel[0];
+            CrystalGroupItem second = (CrystalGroupItem)files.GridModel[4];
             int secondTop = second.CellRect.Y;
 
             Click(_grid, first.ToggleRect);
@@ -97,6 +110,28 @@ namespace CrystalToolkit.Tests
             List<CrystalImageItem> shown = files.GridModel.GetImages(Point.Empty, 100);
             Assert.DoesNotContain(first.CrystalImageList[0], shown);
             Assert.Equal(second.CellRect.Bottom, second.CrystalImageList[0].CellRect.Y);
+        }
+
+        [Fact]
+        public void ClickBelowTheFirstScreenfulUnderHeadersSelectsThatItem()
+        {
+            CrystalFileCollector files = CollectFolders(3);
+            CrystalImageItem last = files.GridModel[files.GridModel.Count - 1];
+            Assert.True(files.GridModel.Count > _grid.DisplayCellsHoriz * _grid.DisplayCellsVert);
+
+            _grid.AutoScrollPosition = last.CellRect.Location;
+            Rectangle cell = last.CellRect;
+            cell.Offset(_grid.AutoScrollPosition);
+            Click(_grid, cell);
+
+            Assert.True(last.Selected);
+        }
+
+        [Fact]
+        public void PartialFindImageFindsTheNameThatHoldsTheText()
+        {
+            Assert.Same(_items[3], _collector.GridModel.FindImage("IMAGE3", true, true));
+            Assert.Null(_collector.GridModel.FindImage("old_image3.png.bak", true, true));
         }
 
         [Fact]

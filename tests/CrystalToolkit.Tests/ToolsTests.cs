@@ -40,11 +40,21 @@ namespace CrystalToolkit.Tests
         }
 
         [Fact]
-        public void GetThumbnailNamePutsHeightBeforeWidth()
+        public void GetThumbnailNamePutsHeightBeforeWidthAndKeepsFolders()
         {
             Assert.Equal("loc\\pic_tn_160_120.jpg", CrystalTools.GetThumbnailName("pic.png", "loc", new Size(120, 160), ImageFormat.Jpeg));
             Assert.Equal("loc\\a_b_tn_10_10.png", CrystalTools.GetThumbnailName("a..b.png", "loc", new Size(10, 10), ImageFormat.Png));
             Assert.Equal("loc\\.hidden_tn_10_10.bmp", CrystalTools.GetThumbnailName(".hidden", "loc", new Size(10, 10), ImageFormat.Bmp));
+            Assert.Equal("loc\\x\\01_tn_10_10.png", CrystalTools.GetThumbnailName("x/01.png", "loc", new Size(10, 10), ImageFormat.Png));
+        }
+
+        [Fact]
+        public void SavedThumbIsLoadedFromTheSameName()
+        {
+            string folder = TestFiles.NewFolder();
+            Assert.True(CrystalTools.SaveThumbToDisk("photo.png", folder, new Bitmap(80, 50), ImageFormat.Png));
+            string name = CrystalTools.GetThumbnailName("photo.png", folder, new Size(80, 50), ImageFormat.Png);
+            Assert.NotNull(CrystalTools.LoadThumbFromDisk(name, new Rectangle(0, 0, 100, 100)));
         }
 
         [Fact]

@@ -376,14 +376,14 @@ namespace Alletor.Crystal.Tools
             Size thumbnailSize,
             ImageFormat imageFormat)
         {
-            // The name is location, backslash, base name, "_tn_", height, "_", width and the
-            // extension. For example "a\pic.png" at 120x160 saved as Jpeg gives
-            // "loc\pic_tn_120_160.jpg". Height comes before width.
+            // The name is location, backslash, the name with its folders, "_tn_", height, "_",
+            // width and the extension. For example "a/pic.png" at 120x160 saved as Jpeg gives
+            // "loc\a\pic_tn_160_120.jpg". Height comes before width.
             StringBuilder tName = new StringBuilder();
             tName.Append(thumbnailLocation);
             tName.Append('\\');
 
-            string fName = Path.GetFileName(imageName);
+            string fName = imageName;
             // The ".." runs are replaced before the extension is stripped, so "a..b.png" becomes
             // "a_b".
             fName = fName.Replace("..", "_");
@@ -456,7 +456,10 @@ namespace Alletor.Crystal.Tools
                 return false;
 
             // The data is always JPEG, even when the name carries another format's extension.
-            thumbImage.Save(thumbImageName, ImageFormat.Jpeg);
+            using (FileStream fstream = new FileStream(thumbImageName, FileMode.Create, FileAccess.Write))
+            {
+                thumbImage.Save(fstream, ImageFormat.Jpeg);
+            }
 
             return true;
         }
