@@ -83,9 +83,9 @@ namespace Alletor.Crystal.Controls
             // Without subscribers, updates are ignored and the count does not advance.
             if (CDisplayModeReady != null)
             {
-                // Pre-increment, so the first fire is on the fourth update. Every later update
-                // also re-initializes the first image and notifies again.
-                if (++_unpackTotal > 3)
+                // Pre-increment, so the only fire is on the fourth update. Later updates leave
+                // the reader's page alone.
+                if (++_unpackTotal == 4)
                 {
                     //Init to display corrent mode only after unpack finished
                     InitInitialImage(0, true);

@@ -108,7 +108,7 @@ namespace Alletor.Crystal.Controls
 
         /// <summary>
         /// Selects the first image at or after imageIndex, which displays it; forceDisplay displays
-        /// it again even when it is the current image.
+        /// it again even when it is the current image. With no image there, the show is cleared.
         /// </summary>
         public void InitInitialImage(int imageIndex, bool forceDisplay)
         {
@@ -124,6 +124,7 @@ namespace Alletor.Crystal.Controls
             int index = Collector.GridModel.NextNonHeaderIndex(imageIndex);
             if (index < 0)
             {
+                SetNullImage();
                 return;
             }
             if (forceDisplay)

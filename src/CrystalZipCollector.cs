@@ -44,7 +44,8 @@ namespace Alletor.Crystal.Controls
         }
 
         /// <summary>
-        /// Unpacks the archive into a folder under the temp path and collects that folder.
+        /// Empties the unpack folder under the temp path, unpacks the archive into it and collects
+        /// that folder.
         /// </summary>
         public override bool CollectImages()
         {
@@ -53,6 +54,10 @@ namespace Alletor.Crystal.Controls
                 return false;
             }
             string unpackFolder = Path.Combine(Path.GetTempPath(), CrystalTools.GetSafeFolderName(CompressedFileName));
+            if (Directory.Exists(unpackFolder))
+            {
+                Directory.Delete(unpackFolder, true);
+            }
             new FastZip().ExtractZip(CompressedFileName, unpackFolder, null);
             ImageLocation = unpackFolder;
             return base.CollectImages();

@@ -52,6 +52,7 @@ namespace CrystalViewer
                     controller.StartSlideShow();
                 }
             };
+            form.FormClosing += (sender, e) => controller.StopThumbnailer();
             form.Shown += (sender, e) => controller.InitCollector(args.Length > 0 ? args[0] : null);
             Application.Run(form);
         }

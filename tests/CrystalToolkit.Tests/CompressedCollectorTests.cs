@@ -1,9 +1,11 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using Alletor.Crystal.Controls;
+using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 
 namespace CrystalToolkit.Tests
@@ -51,7 +53,8 @@ namespace CrystalToolkit.Tests
         public void ZipCollectorUnpacksTheArchiveAndCollectsItsFolder()
         {
             CrystalCollector collector = CrystalCollectorFactory.DefaultFactory.CreateCollector(CrystalCollectorType.CrystalZipCollector);
-            CrystalCollectorFactory.DefaultFactory.InitCollectorSource(TestFiles.MakeZip("comic.zip"), collector);
+            string zipPath = TestFiles.MakeZip("comic.zip");
+            CrystalCollectorFactory.DefaultFactory.InitCollectorSource(zipPath, collector);
             collector.SetupView(_grid);
 
             Assert.True(collector.CollectImages());
@@ -59,6 +62,13 @@ namespace CrystalToolkit.Tests
             Assert.IsType<CrystalGroupItem>(collector.GridModel[0]);
             Assert.Equal(new[] { "a.jpg", "b.png", "c.bmp" }, Names(collector));
             AssertImagesLoad(collector);
+
+            string onlyE = TestFiles.NewFolder();
+            File.WriteAllBytes(Path.Combine(onlyE, "e.png"), TestFiles.ImageBytes(Color.Yellow, 10, 10, ImageFormat.Png));
+            new FastZip().CreateZip(zipPath, onlyE, false, null);
+            Assert.True(collector.CollectImages());
+            collector.StopCollection();
+            Assert.Equal(new[] { "e.png" }, Names(collector));
         }
 
         [Fact]

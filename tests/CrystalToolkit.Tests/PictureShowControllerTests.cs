@@ -55,13 +55,18 @@ namespace CrystalToolkit.Tests
         }
 
         [Fact]
-        public void UnselectedItemClearsTheShow()
+        public void UnselectedItemOrEmptySourceClearsTheShow()
         {
             _controller.InitCollector(TestFiles.ImageFolder());
             CrystalImageItem item = _controller.Collector.GridModel[2];
             item.Selected = false;
 
             Assert.False(_controller.DisplayImage(item));
+            Assert.Null(_show.Image);
+
+            _controller.InitCollector(TestFiles.ImageFolder());
+            Assert.True(_controller.InitCollector(TestFiles.NewFolder()));
+            Assert.Null(_controller.CurrentImage);
             Assert.Null(_show.Image);
         }
 
@@ -112,19 +117,26 @@ namespace CrystalToolkit.Tests
         }
 
         [Fact]
-        public void ComicArchiveShowsTheWaitFormUntilThumbnailsAreDone()
+        public void ComicArchiveShowsTheWaitFormUntilThumbnailsAreDoneAndKeepsTheTurnedPage()
         {
             CrystalWaitUnpackForm waitForm = new CrystalWaitUnpackForm();
             _controller.WaitUnpackForm = waitForm;
             int ready = 0;
-            _controller.CDisplayModeReady += (sender, e) => ready++;
+            // the reader turns a page as soon as the first page is ready
+            _controller.CDisplayModeReady += (sender, e) =>
+            {
+                ready++;
+                _form.BeginInvoke((MethodInvoker)(() => _controller.ProcessKey(Keys.Right)));
+            };
 
-            Assert.True(_controller.InitCollector(TestFiles.MakeZip("comic.cbz", 1)));
+            Assert.True(_controller.InitCollector(TestFiles.MakeZip("comic.cbz", 5)));
             Assert.True(waitForm.Visible);
             Assert.Equal("Unpacking comic.cbz...", waitForm.Controls[0].Text);
             Assert.True(TestFiles.WaitFor(() => !waitForm.Visible));
             Assert.True(TestFiles.WaitFor(() => ready > 0));
+            Application.DoEvents();
             Assert.Equal(1, ready);
+            Assert.Equal("b", ShownTitle());
         }
     }
 }
