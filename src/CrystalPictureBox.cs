@@ -708,7 +708,7 @@ namespace Alletor.Crystal.Controls
             _lastMouseDragPos.X = e.X;
             _lastMouseDragPos.Y = e.Y;
 
-            _dragRectangle = _trackerWindow.Bounds;
+            _dragRectangle = RectangleToClient(_trackerWindow.Bounds);
 
             // DrawReversibleFrame XORs onto the screen. Drawing the same rectangle twice erases
             // it, so every frame drawn must be drawn once more to clear it.
@@ -753,7 +753,7 @@ namespace Alletor.Crystal.Controls
                 _isDraggingTracker = false;
                 // Erase the last frame before moving the real window into its place.
                 DrawReversibleRect(_dragRectangle);
-                _trackerWindow.Location = _dragRectangle.Location;
+                _trackerWindow.Location = PointToScreen(_dragRectangle.Location);
             }
         }
 

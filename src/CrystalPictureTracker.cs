@@ -24,6 +24,7 @@ namespace Alletor.Crystal.Controls
         private CrystalImageDisplayInfo _imageItem = null;
         private Rectangle _visibleRect = Rectangle.Empty;
         private Rectangle _displayRect = Rectangle.Empty;
+        private Point _pressLocation;
 
         /// <summary>
         /// The picture the tracker draws
@@ -113,14 +114,21 @@ namespace Alletor.Crystal.Controls
         }
         #endregion
 
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            _pressLocation = e.Location;
+            base.OnMouseDown(e);
+        }
+
         /// <summary>
         /// Asks the picture box to move the centre of its visible part to the clicked point; the
-        /// rates are fractions of the picture box's client size.
+        /// rates are fractions of the picture box's client size. A press that was dragged, which
+        /// moves the tracker window, does not scroll.
         /// </summary>
         protected override void OnMouseClick(MouseEventArgs e)
         {
             base.OnMouseClick(e);
-            if (!HasPicture() || _displayRect.Width < 1 || _displayRect.Height < 1 || ScrollPictureEvent == null)
+            if (e.Location != _pressLocation || !HasPicture() || _displayRect.Width < 1 || _displayRect.Height < 1 || ScrollPictureEvent == null)
             {
                 return;
             }

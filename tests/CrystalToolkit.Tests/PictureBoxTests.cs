@@ -9,7 +9,7 @@ namespace CrystalToolkit.Tests
 {
     public class PictureBoxTests : IDisposable
     {
-        private readonly Form _form = new Form { Width = 400, Height = 300 };
+        private readonly Form _form = new Form { Width = 400, Height = 300, StartPosition = FormStartPosition.Manual, Location = new Point(40, 30) };
         private readonly CrystalPictureBox _box = new CrystalPictureBox { Dock = DockStyle.Fill };
 
         public PictureBoxTests()
@@ -55,7 +55,7 @@ namespace CrystalToolkit.Tests
         }
 
         [Fact]
-        public void NormalModePansOnDragAndOnTrackerClick()
+        public void NormalModePansOnDrag()
         {
             _box.SetupTrackerWindow(_form);
             _box.Image = new Bitmap(1600, 1200);
@@ -65,11 +65,38 @@ namespace CrystalToolkit.Tests
             Raise(_box, "OnMouseMove", 150, 100);
             Raise(_box, "OnMouseUp", 150, 100);
             Assert.True(_box.AutoScrollPosition.X < 0 && _box.AutoScrollPosition.Y < 0);
+        }
 
-            _box.AutoScrollPosition = Point.Empty;
+        /// <summary>
+        /// Each mouse event as the tracker gets it: press, moves, click, release.
+        /// </summary>
+        private static void Press(Control control, params Point[] path)
+        {
+            Raise(control, "OnMouseDown", path[0].X, path[0].Y);
+            foreach (Point point in path)
+            {
+                Raise(control, "OnMouseMove", point.X, point.Y);
+            }
+            Point end = path[path.Length - 1];
+            Raise(control, "OnMouseClick", end.X, end.Y);
+            Raise(control, "OnMouseUp", end.X, end.Y);
+        }
+
+        [Fact]
+        public void DraggingTheTrackerMovesItOnlyAndAClickScrollsThePicture()
+        {
+            _box.SetupTrackerWindow(_form);
+            _box.Image = new Bitmap(1600, 1000);
             _box.Refresh();
-            CrystalPictureTracker tracker = Tracker().Tracker;
-            Raise(tracker, "OnMouseClick", tracker.Width - 5, tracker.Height - 5);
+            CrystalTrackerForm window = Tracker();
+            Point start = window.Location;
+
+            Press(window.Tracker, new Point(60, 50), new Point(50, 45), new Point(40, 40));
+            Assert.Equal(new Point(start.X - 20, start.Y - 10), window.Location);
+            Assert.Equal(Point.Empty, _box.AutoScrollPosition);
+
+            Press(window.Tracker, new Point(window.Tracker.Width - 5, window.Tracker.Height - 5));
+            Assert.Equal(new Point(start.X - 20, start.Y - 10), window.Location);
             Assert.True(_box.AutoScrollPosition.X < -400, _box.AutoScrollPosition.ToString());
         }
 
