@@ -33,6 +33,9 @@ namespace CrystalViewer
             comicShow.CrystalZoomEvent += (sender, e) =>
             {
                 CrystalZoomEventArgs zoom = (CrystalZoomEventArgs)e;
+                // Fitted modes take their zoom from the fit; Scrollable draws ZoomFactor. Normal
+                // draws it too and keeps its drag panning.
+                comicShow.ImageSizeMode = zoom.CurrentSizeMode == SizeMode.Normal ? SizeMode.Normal : SizeMode.Scrollable;
                 comicShow.ZoomFactor = zoom.ZoomMagnify ? zoom.CurrentZoomScale * 1.25f : zoom.CurrentZoomScale / 1.25f;
             };
             form.KeyDown += (sender, e) =>
