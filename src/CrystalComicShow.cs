@@ -54,6 +54,7 @@ namespace Alletor.Crystal.Controls
             // The timer starts disabled and is enabled only by ActivatePageCaption.
             _timerWipeCaption.Tick += new EventHandler(_timerWipeCaption_Tick);
             _timerWipeCaption.Enabled = false;
+            Disposed += (sender, e) => _timerWipeCaption.Dispose();
         }
 
         #endregion
@@ -206,24 +207,31 @@ namespace Alletor.Crystal.Controls
             Bitmap thisBmp = new Bitmap(_mainImageInfo.DisplayImage);
             // The pixel at the box's top-left corner is read only when that position lies within
             // the image's pixel bounds. Otherwise the caption is based on Color2.
-            if (startDrawHere < _mainImageInfo.DisplayImage.Width
+            if (startDrawHere >= 0 && startDrawVert >= 0
+                && startDrawHere < _mainImageInfo.DisplayImage.Width
                 && startDrawVert < _mainImageInfo.DisplayImage.Height)
             {
                 origColor = thisBmp.GetPixel(startDrawHere, startDrawVert);
             }
+            thisBmp.Dispose();
             // The inverted color keeps the caption readable against what lies under it.
             Color pgColor = CrystalTools.InvertColor(origColor);
             StringFormat strFmt = new StringFormat(StringFormatFlags.NoWrap);
             strFmt.Alignment = StringAlignment.Center;
             strFmt.Trimming = StringTrimming.EllipsisCharacter;
 
-            Font captionFont = new Font(new FontFamily("Arial"), 11, FontStyle.Bold);
+            FontFamily captionFamily = new FontFamily("Arial");
+            Font captionFont = new Font(captionFamily, 11, FontStyle.Bold);
             Brush txtBrush = new SolidBrush(pgColor);
             // An identity transform places the caption in client coordinates, whatever scroll or
             // zoom transform the Graphics already carries.
-            gfx.Transform = new System.Drawing.Drawing2D.Matrix(1.0f, 0, 0, 1.0f, 0, 0);
+            gfx.ResetTransform();
             gfx.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
             gfx.DrawString(PageNumberCaption, captionFont, txtBrush, txtRect, strFmt);
+            txtBrush.Dispose();
+            captionFont.Dispose();
+            captionFamily.Dispose();
+            strFmt.Dispose();
         }
 
         /// <summary>

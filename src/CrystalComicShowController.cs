@@ -187,6 +187,7 @@ namespace Alletor.Crystal.Controls
             if (WaitUnpackForm != null && WaitUnpackForm is ICrystalWaitUnpack)
             {
                 ICrystalWaitUnpack unpackCtrl = (ICrystalWaitUnpack)WaitUnpackForm;
+                unpackCtrl.UnpackTerminated -= new EventHandler(WaitUnpackForm_UnpackTerminated);
                 unpackCtrl.UnpackTerminated += new EventHandler(WaitUnpackForm_UnpackTerminated);
                 unpackCtrl.ImageName = System.IO.Path.GetFileName(fileName);
                 unpackCtrl.StartShow();

@@ -84,13 +84,10 @@ namespace Alletor.Crystal.Controls
         {
             try
             {
-                // The stream is opened read-only, so images on read-only media or in read-only
-                // folders still load.
-                FileStream fs = new FileStream(ImageFullPath, FileMode.Open, FileAccess.Read);
-                // GDI+ may read pixel data lazily from the stream, so closing it right after
-                // FromStream can make later drawing of the returned image fail.
-                Image fullImage = Image.FromStream(fs);
-                fs.Close();
+                // The file is read read-only, so images on read-only media or in read-only
+                // folders still load. GDI+ may read pixel data lazily from the stream, so the
+                // image keeps a stream of the file's bytes, and the file itself is closed.
+                Image fullImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(ImageFullPath)));
                 return fullImage;
             }
             catch (Exception ex)
@@ -366,9 +363,8 @@ namespace Alletor.Crystal.Controls
             sb.Append("\n");
             sb.Append(imageFileInfo.LastWriteTime.ToShortDateString());
             sb.Append("\nType: ");
-            // Drops the leading dot of the extension. An extensionless file makes Remove throw,
-            // but the image filter normally keeps such files out of the list.
-            string tmpType = imageFileInfo.Extension.Remove(0, 1);
+            // Drops the leading dot of the extension; an extensionless file has an empty type.
+            string tmpType = imageFileInfo.Extension.TrimStart('.');
             theImage.ImageFormatString = tmpType.ToUpper();
             sb.Append(theImage.ImageFormatString);
             sb.Append(" Image");
@@ -450,8 +446,8 @@ namespace Alletor.Crystal.Controls
                 theImage.ImageName = imageName; // side effect reformats fullpath name
                 theImage.DisplayName = Path.GetFileNameWithoutExtension(imageName);
 
-                // When bRenameFileNow is false, the item is renamed in memory but the method still
-                // returns false and subscribers are not notified.
+                // When bRenameFileNow is false, or the file is not renamed, the item gets its old
+                // name back, the method returns false and subscribers are not notified.
                 if (bRenameFileNow)
                 {
                     ShellLib.ShellFileOperation shFileOp = new ShellLib.ShellFileOperation();
@@ -476,6 +472,9 @@ namespace Alletor.Crystal.Controls
                 }
                 else
                 {
+                    // the file keeps its name, so the item does too
+                    theImage.ImageName = oldName;
+                    theImage.DisplayName = Path.GetFileNameWithoutExtension(oldName);
                     return false;
                 }
             }
@@ -647,7 +646,7 @@ namespace Alletor.Crystal.Controls
             {
                 originalImage = crystalImage.FullImage;
                 // The item does not keep its full image; the loaded bitmap is held only in the
-                // local variable.
+                // local variable until the thumbnail is made.
                 crystalImage.FullImage = null;
             }
             else
@@ -667,6 +666,7 @@ namespace Alletor.Crystal.Controls
             }
             else if ((doesThumbExist) && (!overwriteExisting))
             {
+                originalImage.Dispose();
                 return false;
             }
 
@@ -679,11 +679,13 @@ namespace Alletor.Crystal.Controls
                 {
                     Thumbnailer.Store(fullThumbName, genThumb, crystalImage.LastWriteTime, originalImage.RawFormat);
                 }
+                originalImage.Dispose();
                 // As in the background pass, the new thumbnail is assigned to the item.
                 crystalImage.ThumbnailImage = genThumb;                             
                 return true;
             }
 
+            originalImage.Dispose();
             return false;
         } // CollectThumbnailImage
 
@@ -695,19 +697,18 @@ namespace Alletor.Crystal.Controls
             try
             {
                 _thumbnailThreadRunning = true;
-                // The model's list is iterated directly, so changing the list while this thread
-                // runs can throw; collection calls abort this thread first.
-                List<CrystalImageItem> simageList = _gridModel.CrystalImageList;
-                int currIndex = 0;
+                // A copy of the model's list is iterated, so images added while this thread
+                // runs do not break it; collection calls abort this thread first.
+                List<CrystalImageItem> simageList = new List<CrystalImageItem>(_gridModel.CrystalImageList);
+                int currIndex = -1;
                 foreach (CrystalImageItem ci in simageList)
                 {
+                    // Group headers are counted too, so currIndex is the item's index in the model.
+                    currIndex++;
                     if (ci is CrystalGroupItem)
                     {
                         continue;
                     }
-                    // Group headers are not counted, so currIndex is a 1-based count of image
-                    // items only and does not line up with the model's position index.
-                    currIndex++;
                     CrystalImageItem currImage = ci; // temp.
                     Image fullImage;
                     if (LoadImage(ref currImage))
@@ -741,11 +742,15 @@ namespace Alletor.Crystal.Controls
                                 Thumbnailer.Store(fullThumbName, genThumb, ci.LastWriteTime, fullImage.RawFormat);
                             }
                             ci.ThumbnailImage = genThumb;
-                            fullImage = null; // encourage GC
                             // notify who ever is subscribed
                             UpdateSubscribers(ci, currIndex);
                         }
                     } // else
+                    if (fullImage != null)
+                    {
+                        // the full-size image was only needed for the thumbnail
+                        fullImage.Dispose();
+                    }
                 } // foreach CrystalImageItem
                 UpdateThumbnailComplete();
             }

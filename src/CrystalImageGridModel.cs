@@ -272,6 +272,7 @@ namespace Alletor.Crystal.Controls
                     {
                         Thumbnailer.Store(thumbImageName, tmbImg, newImageItem.LastWriteTime, img.RawFormat);
                     }
+                    newImageItem.ThumbnailImage = tmbImg;
                 }
 
                 //Free the memory now, since it may be a slow process.

@@ -31,15 +31,24 @@ namespace Alletor.Crystal.Controls
                 ZipFile zipFile = (ZipFile)this.CompressedFile;
                 if (zipFile != null)
                 {
-                    // load the image from the zip file
-                    Stream imageStream = zipFile.GetInputStream(entry);
-                    // Image.FromStream normally expects its stream to stay open for the image's
-                    // lifetime, so the image may depend on data read before the stream is closed
-                    // below.
-                    imageItem.FullImage = Image.FromStream(imageStream);
-
-                    // done reading stream
-                    imageStream.Close();
+                    // load the image from the zip file into memory; Image.FromStream expects its
+                    // stream to stay open for the image's lifetime, and that one does
+                    MemoryStream imageData = new MemoryStream();
+                    using (Stream imageStream = zipFile.GetInputStream(entry))
+                    {
+                        imageStream.CopyTo(imageData);
+                    }
+                    imageData.Position = 0;
+                    try
+                    {
+                        imageItem.FullImage = Image.FromStream(imageData);
+                    }
+                    catch (Exception ex)
+                    {
+                        // a damaged entry is logged and reported as not loaded
+                        CrystalLogger.LogException(String.Format("CrystalMemoryZipCollector::LoadImage; Unable to load image: {0}", entry.Name), ex);
+                        return false;
+                    }
                     return true;
                 }
             }

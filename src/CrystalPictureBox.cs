@@ -597,6 +597,7 @@ namespace Alletor.Crystal.Controls
                 _trackerWindow.Tracker.MouseUp -= new MouseEventHandler(TrackerWindow_MouseUp);
                 _trackerWindow.Tracker.ScrollPictureEvent -= new CrystalPictureTracker.ScrollPictureEventHandler(OnScrollPictureEvent);
                 _trackerWindow.Tracker.PictureTrackerClosed -= new CrystalPictureTracker.PictureTrackerClosedHandler(PictureTrackerClosed);
+                _trackerWindow.StopPictureTracking -= new EventHandler(TrackerWindowStop);
             }
         }
 
@@ -843,11 +844,11 @@ namespace Alletor.Crystal.Controls
                 if (_lastMouseDragPos.X != e.X ||
                     _lastMouseDragPos.Y != e.Y)
                 {
-                    // The early return keeps the grab cursor while dragging; the cursor updates
-                    // below run only when not panning.
                     TrackWindowFromMouse(e);
-                    return;
                 }
+                // The early return keeps the grab cursor while dragging; the cursor updates
+                // below run only when not panning.
+                return;
             }
 
             if (sizeMode == SizeMode.Normal)

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Collections.Generic;
 using ICSharpCode.SharpZipLib.Zip;
 using SharpCompress.Archives.Rar;
+using Alletor.Crystal.Tools;
 
 namespace Alletor.Crystal.Controls
 {
@@ -58,7 +59,16 @@ namespace Alletor.Crystal.Controls
                 }
             }
             imageStream.Position = 0;
-            imageItem.FullImage = Image.FromStream(imageStream);
+            try
+            {
+                imageItem.FullImage = Image.FromStream(imageStream);
+            }
+            catch (Exception ex)
+            {
+                // a damaged entry is logged and reported as not loaded
+                CrystalLogger.LogException(String.Format("CrystalRarCollector::LoadImage; Unable to load image: {0}", entry.Key), ex);
+                return false;
+            }
             return true;
         }
 

@@ -73,6 +73,24 @@ namespace CrystalToolkit.Tests
         }
 
         [Fact]
+        public void ImageAddedWhileThumbnailsAreMadeJoinsTheModel()
+        {
+            string newFile = Path.Combine(TestFiles.NewFolder(), "d.png");
+            File.WriteAllBytes(newFile, TestFiles.ImageBytes(Color.Yellow, 10, 10, ImageFormat.Png));
+            // the first update comes from the thumbnail thread, which goes on with the others
+            _collector.ImageUpdated += (sender, e) =>
+            {
+                if (_updates == 1)
+                {
+                    Assert.True(_collector.AddNewModelImage(newFile));
+                }
+            };
+
+            CollectAndWait();
+            Assert.Equal(new[] { "a.jpg", "b.png", "c.bmp", "d.png" }, Names());
+        }
+
+        [Fact]
         public void WithoutPersistedThumbnailsTheItemsGetTheirThumbnails()
         {
             _collector.PersistThumbnails = false;
@@ -144,6 +162,10 @@ namespace CrystalToolkit.Tests
             Assert.True(_collector.RenameImage(1, "z.bmp", true, IntPtr.Zero));
             Assert.True(File.Exists(Path.Combine(_folder, "z.bmp")));
             Assert.Equal("z", _collector.GridModel[1].DisplayName);
+            // a rename that leaves the file alone leaves the item alone too
+            Assert.False(_collector.RenameImage(1, "y.bmp", false, IntPtr.Zero));
+            Assert.Equal("z.bmp", _collector.GridModel[1].ImageName);
+            Assert.True(File.Exists(_collector.GridModel[1].ImageFullPath));
 
             File.Delete(Path.Combine(_folder, "z.bmp"));
             Assert.False(_collector.RenameImage(1, "y.bmp", true, IntPtr.Zero));

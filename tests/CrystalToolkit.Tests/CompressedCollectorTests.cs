@@ -1,9 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Alletor.Crystal.Controls;
 using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
@@ -35,16 +35,17 @@ namespace CrystalToolkit.Tests
             CrystalCollector collector = CrystalCollectorFactory.DefaultFactory.CreateCollector(TestFiles.MakeZip("comic.cbz"));
             Assert.IsType<CrystalMemoryZipCollector>(collector);
             collector.Thumbnailer.ThumbLocationRoot = TestFiles.NewFolder();
-            int updates = 0;
+            List<int> updated = new List<int>();
             bool complete = false;
-            collector.ImageUpdated += (sender, e) => Interlocked.Increment(ref updates);
+            collector.ImageUpdated += (sender, e) => updated.Add(((CrystalImageUpdateEventArgs)e).imageIndex);
             collector.ThumbnailComplete += (sender, e) => complete = true;
             collector.SetupView(_grid);
 
             Assert.True(collector.CollectImages());
             Assert.Equal(new[] { "a.jpg", "b.png", "c.bmp" }, Names(collector));
             Assert.True(TestFiles.WaitFor(() => complete));
-            Assert.Equal(3, updates);
+            // each update names its item's index in the model, which has no header here
+            Assert.Equal(new[] { 0, 1, 2 }, updated);
             Assert.Equal(3, Directory.GetFiles(collector.Thumbnailer.ThumbLocationRoot, "*", SearchOption.AllDirectories).Length);
             AssertImagesLoad(collector);
         }
@@ -83,6 +84,27 @@ namespace CrystalToolkit.Tests
             Assert.Equal(new[] { "a.jpg", "b.png", "c.bmp" }, Names(collector));
             Assert.Equal(3, collector.GridModel.Count);
             AssertImagesLoad(collector);
+        }
+
+        [Fact]
+        public void DamagedPageIsMarkedCorruptedWhileTheOthersGetThumbnails()
+        {
+            foreach (string archive in new[] { TestFiles.MakeZip("damaged.cbz", 0, true), TestFiles.MakeRar("damaged.cbr", true) })
+            {
+                CrystalCollector collector = CrystalCollectorFactory.DefaultFactory.CreateCollector(archive);
+                collector.Thumbnailer.ThumbLocationRoot = TestFiles.NewFolder();
+                bool complete = false;
+                collector.ThumbnailComplete += (sender, e) => complete = true;
+                collector.SetupView(_grid);
+
+                Assert.True(collector.CollectImages());
+                Assert.True(TestFiles.WaitFor(() => complete));
+                CrystalImageItem damaged = collector.GridModel[3];
+                Assert.Equal("d.png", damaged.ImageName);
+                Assert.True(damaged.ImageCorrupted);
+                Assert.False(collector.LoadImage(ref damaged));
+                Assert.All(collector.GridModel.Take(3), item => Assert.NotNull(item.ThumbnailImage));
+            }
         }
 
         [Fact]

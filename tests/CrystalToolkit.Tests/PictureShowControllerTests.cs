@@ -92,6 +92,11 @@ namespace CrystalToolkit.Tests
             PressKey(Keys.Right);
             Assert.Equal("3/3", _show.PageNumberCaption);
             Assert.NotNull(_show.Image);
+
+            // a show narrower than the caption's box still draws it
+            _show.Dock = DockStyle.None;
+            _show.Size = new Size(40, 40);
+            _show.DrawToBitmap(new Bitmap(40, 40), new Rectangle(0, 0, 40, 40));
         }
 
         private void PressKey(Keys key)

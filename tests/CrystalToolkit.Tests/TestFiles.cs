@@ -64,12 +64,13 @@ namespace CrystalToolkit.Tests
         }
 
         /// <summary>
-        /// The image entries, a text file and a hidden image in a zip archive
+        /// The image entries, a text file, a hidden image and, if asked, a damaged page d.png in a
+        /// zip archive
         /// </summary>
-        public static string MakeZip(string fileName, int extraPages = 0)
+        public static string MakeZip(string fileName, int extraPages = 0, bool damagedPage = false)
         {
             string path = Path.Combine(NewFolder(), fileName);
-            Dictionary<string, byte[]> entries = ArchiveEntries();
+            Dictionary<string, byte[]> entries = ArchiveEntries(damagedPage);
             for (int i = 0; i < extraPages; i++)
             {
                 entries.Add("page" + i + ".png", ImageBytes(Color.White, 20, 30, ImageFormat.Png));
@@ -85,11 +86,15 @@ namespace CrystalToolkit.Tests
             return path;
         }
 
-        private static Dictionary<string, byte[]> ArchiveEntries()
+        private static Dictionary<string, byte[]> ArchiveEntries(bool damagedPage)
         {
             Dictionary<string, byte[]> entries = ImageEntries();
             entries.Add("notes.txt", Encoding.ASCII.GetBytes("not an image"));
             entries.Add(".hidden.jpg", ImageBytes(Color.Black, 10, 10, ImageFormat.Jpeg));
+            if (damagedPage)
+            {
+                entries.Add("d.png", Encoding.ASCII.GetBytes("not png data"));
+            }
             return entries;
         }
 
@@ -97,14 +102,14 @@ namespace CrystalToolkit.Tests
         /// The same entries in a RAR 4 archive whose files are stored: marker block, archive
         /// header, a file header before each file's bytes, end block.
         /// </summary>
-        public static string MakeRar(string fileName)
+        public static string MakeRar(string fileName, bool damagedPage = false)
         {
             string path = Path.Combine(NewFolder(), fileName);
             using (BinaryWriter rar = new BinaryWriter(File.Create(path)))
             {
                 rar.Write(new byte[] { 0x52, 0x61, 0x72, 0x21, 0x1A, 0x07, 0x00 });
                 WriteRarBlock(rar, 0x73, 0x0000, new byte[6], null);
-                foreach (KeyValuePair<string, byte[]> entry in ArchiveEntries())
+                foreach (KeyValuePair<string, byte[]> entry in ArchiveEntries(damagedPage))
                 {
                     byte[] name = Encoding.ASCII.GetBytes(entry.Key);
                     MemoryStream fields = new MemoryStream();

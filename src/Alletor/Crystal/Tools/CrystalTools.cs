@@ -419,18 +419,16 @@ namespace Alletor.Crystal.Tools
         {
             if (File.Exists(thumbImageName))
             {
-                // The stream is closed right after decoding. GDI+ may expect the stream of a
-                // stream-loaded image to stay open while the image is used.
-                FileStream fstream = new FileStream(thumbImageName, FileMode.Open, FileAccess.Read);
-
-                Image thumb = Image.FromStream(fstream);
-                fstream.Close();
+                // The file is read into memory, and that stream stays with the image, as GDI+
+                // expects of a stream-loaded image.
+                Image thumb = Image.FromStream(new MemoryStream(File.ReadAllBytes(thumbImageName)));
 
                 if (thumb == null)
                     return null;
                 // only use the thumb if it fits inside the requested rect
                 if (thumb.Width <= thumbRect.Width && thumb.Height <= thumbRect.Height)
                     return thumb;
+                thumb.Dispose();
             }
             return null;
         }
@@ -442,8 +440,9 @@ namespace Alletor.Crystal.Tools
         /// </summary>
         /// <param name="thumbImageName"></param>
         /// <param name="thumbImage"></param>
+        /// <param name="imageFormat"></param>
         /// <returns></returns>
-        public static Boolean SaveThumbToDisk(string thumbImageName, Image thumbImage)
+        public static Boolean SaveThumbToDisk(string thumbImageName, Image thumbImage, ImageFormat imageFormat = null)
         {
             // Any old file is deleted before the null check, so passing a null image still removes
             // the cached thumb.
@@ -455,10 +454,10 @@ namespace Alletor.Crystal.Tools
             if (thumbImage == null)
                 return false;
 
-            // The data is always JPEG, even when the name carries another format's extension.
+            // The data is JPEG unless another format is given.
             using (FileStream fstream = new FileStream(thumbImageName, FileMode.Create, FileAccess.Write))
             {
-                thumbImage.Save(fstream, ImageFormat.Jpeg);
+                thumbImage.Save(fstream, imageFormat ?? ImageFormat.Jpeg);
             }
 
             return true;
@@ -492,7 +491,8 @@ namespace Alletor.Crystal.Tools
             // the name a lookup builds from the box size.
             return SaveThumbToDisk(
                 GetThumbnailName(thumbImageName, thumbLocation, thumbImage.Size, imageFormat),
-                thumbImage);
+                thumbImage,
+                imageFormat);
         }
 
         /// <summary>
