@@ -84,9 +84,9 @@ namespace Alletor.Crystal.Controls
         {
             try
             {
-                // The file is read read-only, so images on read-only media or in read-only
-                // folders still load. GDI+ may read pixel data lazily from the stream, so the
-                // image keeps a stream of the file's bytes, and the file itself is closed.
+                // ReadAllBytes opens the file read-only, so images on read-only media or in
+                // read-only folders still load. GDI+ may read pixel data lazily from the stream,
+                // so the image keeps a stream of the file's bytes; the file itself is closed.
                 Image fullImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(ImageFullPath)));
                 return fullImage;
             }
