@@ -135,8 +135,7 @@ namespace Alletor.Crystal.Controls
             CrystalLogger.LogEvent("Thumbnail thread has finished");
             if (ThumbnailComplete != null)
             {
-                System.EventArgs updateArgs = new System.EventArgs();
-                EventNotifier.UpdateSubscribers(ThumbnailComplete, updateArgs, this);
+                EventNotifier.UpdateSubscribers(ThumbnailComplete, new System.EventArgs(), this);
             }
         }
 
@@ -144,8 +143,7 @@ namespace Alletor.Crystal.Controls
         {
             if (VirtualGridUpdated != null)
             {
-                System.EventArgs updateArgs = new System.EventArgs();
-                EventNotifier.UpdateSubscribers(VirtualGridUpdated, updateArgs, this);
+                EventNotifier.UpdateSubscribers(VirtualGridUpdated, new System.EventArgs(), this);
             }
         }
 
@@ -458,10 +456,9 @@ namespace Alletor.Crystal.Controls
 
                     modifyImage.ImageName = imageName;
                     modifyImage.DisplayName = System.IO.Path.GetFileNameWithoutExtension(imageName);
-                    String tipStr = modifyImage.ToolTipText;
                     // The old name in the tooltip is replaced with the new one, keeping any other
                     // text. The file on disk is never renamed, whatever bRenameFileNow is.
-                    modifyImage.ToolTipText = tipStr.Replace(oldName, imageName);
+                    modifyImage.ToolTipText = modifyImage.ToolTipText.Replace(oldName, imageName);
 
                     this.UpdateSubscribers(modifyImage, index);
                     return true;
@@ -586,9 +583,7 @@ namespace Alletor.Crystal.Controls
                 {
                     // Invalidate must run on the UI thread, so calls from other threads are
                     // marshalled with Invoke, which waits for them.
-                    GridView.Invoke(
-                    (MethodInvoker)(() => { GridView.Invalidate(); }),
-                    (object[])null);
+                    GridView.Invoke((MethodInvoker)(() => { GridView.Invalidate(); }));
                 }
                 else
                 {

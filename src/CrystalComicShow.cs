@@ -114,9 +114,8 @@ namespace Alletor.Crystal.Controls
                 return;
             }
             //Find Height to fit
-            int drawWidth, drawHeight;
-            drawWidth = 0;
-            drawHeight = 0;
+            int drawWidth = 0;
+            int drawHeight = 0;
             if (ComicBookDisplayOptions.FitWidth)
             {
                 // Fit width passes the control's Width as the bounding width and keeps the image's
@@ -136,21 +135,18 @@ namespace Alletor.Crystal.Controls
 
             //New way to set zoom to ratio of new size to old size of drawing
             //use co-efficent conversion to more easily align values
-            float convert;
-
             // Float, so the ratio is not an integer division, which would give 0 for 1000 / 2000.
-            float imageWidthf;
-            imageWidthf = imageDisplayInfo.DisplayImage.Width;
+            float imageWidthf = imageDisplayInfo.DisplayImage.Width;
 
             // Zoom is the drawn width over the image width, capped at 1 so a page is never
             // enlarged. For example, 1000 / 2000 gives 0.5, and 2400 / 1200 gives 2.0, which is
             // capped to 1.0.
-            convert = imageDisplayInfo.imageRect.Width / imageWidthf;
-            if (convert > 1.0f)
+            float zoomScale = imageDisplayInfo.imageRect.Width / imageWidthf;
+            if (zoomScale > 1.0f)
             {
-                convert = 1.0f;
+                zoomScale = 1.0f;
             }
-            imageDisplayInfo.zoomScale = convert;
+            imageDisplayInfo.zoomScale = zoomScale;
             // Lets a page taller than the control scroll vertically.
             AutoScroll = true;
         }
@@ -274,11 +270,8 @@ namespace Alletor.Crystal.Controls
             {
                 return;
             }
-            bool goingDown = false;
-            bool goingUp = false;
-
-            goingDown = e.Delta < 0;
-            goingUp = e.Delta > 0;
+            bool goingDown = e.Delta < 0;
+            bool goingUp = e.Delta > 0;
 
             //if at bottom of scroll bar, then increment the mouse wheel
             if (goingDown && (VerticalScroll.Value + VerticalScroll.LargeChange) >= VerticalScroll.Maximum)

@@ -89,7 +89,7 @@ namespace Alletor.Crystal.Controls
                 {
                     //Init to display corrent mode only after unpack finished
                     InitInitialImage(0, true);
-                    Alletor.Tools.EventNotifier.UpdateSubscribers(CDisplayModeReady, e, sender);
+                    EventNotifier.UpdateSubscribers(CDisplayModeReady, e, sender);
                 }
             }
         }

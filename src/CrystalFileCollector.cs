@@ -87,8 +87,7 @@ namespace Alletor.Crystal.Controls
                 // ReadAllBytes opens the file read-only, so images on read-only media or in
                 // read-only folders still load. GDI+ may read pixel data lazily from the stream,
                 // so the image keeps a stream of the file's bytes; the file itself is closed.
-                Image fullImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(ImageFullPath)));
-                return fullImage;
+                return Image.FromStream(new MemoryStream(File.ReadAllBytes(ImageFullPath)));
             }
             catch (Exception ex)
             {
@@ -462,10 +461,9 @@ namespace Alletor.Crystal.Controls
                 {
                     // if we are here then the store and rename are successful
                     // so lets also update the tooltip text                    
-                    String tip = theImage.ToolTipText;
                     // Replaces every occurrence of the old name in the tooltip, including in other
                     // lines that contain the same text.
-                    theImage.ToolTipText = tip.Replace(oldName, imageName);
+                    theImage.ToolTipText = theImage.ToolTipText.Replace(oldName, imageName);
 
                     UpdateSubscribers(theImage, index);                    
                     return true;
@@ -699,9 +697,9 @@ namespace Alletor.Crystal.Controls
                 _thumbnailThreadRunning = true;
                 // A copy of the model's list is iterated, so images added while this thread
                 // runs do not break it; collection calls abort this thread first.
-                List<CrystalImageItem> simageList = new List<CrystalImageItem>(_gridModel.CrystalImageList);
+                List<CrystalImageItem> imageList = new List<CrystalImageItem>(_gridModel.CrystalImageList);
                 int currIndex = -1;
-                foreach (CrystalImageItem ci in simageList)
+                foreach (CrystalImageItem ci in imageList)
                 {
                     // Group headers are counted too, so currIndex is the item's index in the model.
                     currIndex++;

@@ -339,11 +339,7 @@ namespace Alletor.Crystal.Controls {
 			}
 			int index = PointToIndex(selectLocation, 0);
 			if (index > -1 && index < CrystalImageList.Count) {
-				CrystalImageItem imageToSelect = CrystalImageList[index];
-				if (imageToSelect == null) {
-					return null;
-				}
-				return imageToSelect;
+				return CrystalImageList[index];
 			} else {
 				return null;
 			}

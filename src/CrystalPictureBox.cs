@@ -74,7 +74,7 @@ namespace Alletor.Crystal.Controls
             {
                 // The zoom is floored at 0.00001 so later divisions by the zoom, such as in
                 // GetAdjustedStartPosition, never divide by zero or go negative.
-                if (value < 0.0 || value < 0.00001)
+                if (value < 0.00001)
                 {
                     value = 0.00001f;
                 }
@@ -348,8 +348,7 @@ namespace Alletor.Crystal.Controls
             // Converts a client offset into image units, because the paint matrix scales
             // everything by zoom afterwards. For example, a centering offset of 100 px at zoom 2
             // becomes 50, and the matrix turns it back into 100 px on screen.
-            int adjustedPos = Convert.ToInt32((float)startPos * (units / zoom));
-            return adjustedPos;
+            return Convert.ToInt32(startPos * (units / zoom));
         }
         protected virtual int GetAdjustedStartPosition(int startPos, float zoom)
         {
@@ -362,7 +361,7 @@ namespace Alletor.Crystal.Controls
             // GDI+ Matrix operations prepend by default, so points are scaled by zoom first and
             // then shifted by the scroll offset. The scroll offset therefore stays in unscaled
             // device pixels.
-            m.Translate(AutoScrollPosition.X, (float)AutoScrollPosition.Y);
+            m.Translate(AutoScrollPosition.X, AutoScrollPosition.Y);
             m.Scale(_zoom, _zoom);
 
             gfx.Transform = m;

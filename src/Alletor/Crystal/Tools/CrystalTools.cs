@@ -102,7 +102,7 @@ namespace Alletor.Crystal.Tools
             // The whole resource is read into memory at once, so Length must be known; manifest
             // resource streams report it.
             byte[] b = new Byte[myStream.Length];
-            myStream.Read(b, 0, (int)b.Length);
+            myStream.Read(b, 0, b.Length);
             myStream.Close();
 
             // Create the file.
@@ -111,7 +111,7 @@ namespace Alletor.Crystal.Tools
             FileInfo f = new FileInfo(tempFile);
             FileStream s = f.Create();
 
-            s.Write(b, 0, (int)b.Length);
+            s.Write(b, 0, b.Length);
             s.Close();
 
             // Create cursor
