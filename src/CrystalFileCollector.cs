@@ -554,7 +554,7 @@ namespace Alletor.Crystal.Controls
 
             // Move and delete take the items out of the model only when the shell operation
             // reports success; copy leaves the model unchanged.
-            if ((!(fileOp == ShellLib.ShellFileOperation.FileOperations.FO_COPY)) && 
+            if ((fileOp != ShellLib.ShellFileOperation.FileOperations.FO_COPY) && 
                 (fileOpSuccess))
             {
                 // Move and delete take the items out of the library, so remove the images only
