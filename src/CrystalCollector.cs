@@ -474,11 +474,15 @@ namespace Alletor.Crystal.Controls
         public virtual void CopyToClipboard(CrystalImageItem crystalImage)
         {
             if (crystalImage == null) return;
-            if (LoadImage(ref crystalImage))
+            // the thumbnail pass loads into the same item; the lock keeps this load's bitmap
+            lock (crystalImage)
             {
-                // LoadImage must fill FullImage; the bitmap is placed without copying, so it must
-                // stay alive.
-                System.Windows.Forms.Clipboard.SetDataObject(crystalImage.FullImage);
+                if (LoadImage(ref crystalImage))
+                {
+                    // LoadImage must fill FullImage; the bitmap is placed without copying, so it must
+                    // stay alive.
+                    System.Windows.Forms.Clipboard.SetDataObject(crystalImage.FullImage);
+                }
             }
         }
 

@@ -709,16 +709,20 @@ namespace Alletor.Crystal.Controls
                     }
                     CrystalImageItem currImage = ci; // temp.
                     Image fullImage;
-                    if (LoadImage(ref currImage))
+                    // the display loads into the same item; the lock keeps this load's bitmap
+                    lock (ci)
                     {
-                        fullImage = currImage.FullImage;
-                        currImage.FullImage = null;
+                        if (LoadImage(ref currImage))
+                        {
+                            fullImage = currImage.FullImage;
+                            currImage.FullImage = null;
+                        }
+                        else
+                        {
+                            currImage.ImageCorrupted = true;
+                            continue; // skip next code
+                        }
                     }
-                    else
-                    {
-                        currImage.ImageCorrupted = true;
-                        continue; // skip next code
-                    }                    
                     AppendImageInfoToolTipText(ref currImage, fullImage);
                     String fullThumbName = Thumbnailer.GetThumbFullPath(ci.ImageName, ci.ThumbLocation, GridModel.GetUnscaledImageSize(), ci.ImageFormat);
                     bool doesThumbExist = Thumbnailer.Exists(fullThumbName, ci.LastWriteTime);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Windows.Forms;
 using Alletor.Tools;
 using Alletor.Crystal.Tools;
@@ -173,8 +174,14 @@ namespace Alletor.Crystal.Controls
                 UpdateDisplaySubscribers();
                 return false;
             }
-            Collector.LoadImage(ref imageItem);
-            PictureShow.SetImageInfo(new CrystalImageDisplayInfo(imageItem.FullImage, imageItem.DisplayName));
+            Image fullImage;
+            // the thumbnail pass loads into the same item; the lock keeps this load's bitmap
+            lock (imageItem)
+            {
+                Collector.LoadImage(ref imageItem);
+                fullImage = imageItem.FullImage;
+            }
+            PictureShow.SetImageInfo(new CrystalImageDisplayInfo(fullImage, imageItem.DisplayName));
             CurrentImage = imageItem;
             UpdateDisplaySubscribers();
             return true;
